@@ -1,0 +1,51 @@
+using System.Xml;
+
+namespace TorriRix.DaoTraining.DataAccessLayer.XmlRepository
+{
+    public class XmlDaoFactory: DaoFactory
+    {
+        public static string PathToCustomersFile
+        {
+            get
+            {
+                string path = System.Web.HttpContext.Current.Server.MapPath("~/App_Data/XmlRepository/Customers.xml");
+
+                if (!System.IO.File.Exists(path))
+                {
+                    XmlDocument document = new XmlDocument();
+                    document.LoadXml("<Customers LastGeneratedId=\"0\" />");
+                    document.Save(path);
+                }
+
+                return path;
+            }
+        }
+
+        public static string PathToOrdersFile
+        {
+            get
+            {
+                string path = System.Web.HttpContext.Current.Server.MapPath("~/App_Data/XmlRepository/Orders.xml");
+
+                if (!System.IO.File.Exists(path))
+                {
+                    XmlDocument document = new XmlDocument();
+                    document.LoadXml("<Orders LastGeneratedId=\"0\" />");
+                    document.Save(path);
+                }
+
+                return path;
+            }
+        }
+
+        public override CustomerDao GetCustomerDao()
+        {
+            return new XmlCustomerDao();
+        }
+
+        public override OrderDao GetOrderDao()
+        {
+            return new XmlOrderDao();
+        }
+    }
+}
