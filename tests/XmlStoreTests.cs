@@ -1,0 +1,57 @@
+using System.IO;
+using System.Xml.Linq;
+using Xunit;
+
+namespace TorriRix.DaoTraining.Tests
+{
+    public class XmlHost : Host
+    {
+        public XmlHost() : base(XmlDaoFactory, null)
+        {
+        }
+    }
+
+    /// <summary>The nine jobs and the XML store's own rules, with XmlDaoFactory.</summary>
+    public class XmlStoreTests : JobTests, IClassFixture<XmlHost>
+    {
+        public XmlStoreTests(XmlHost host) : base(host)
+        {
+        }
+
+        [Fact]
+        public void CreateOrderAndUpdateOrder_RefuseAnUnknownCustomer()
+        {
+            int customer = CreateCustomer("Buyer");
+            int id = CreateOrder(customer);
+
+            Assert.Contains("The customerID is invalid.", Host.Fault("OrderService.asmx/CreateOrder", OrderForm(999999, "Port")));
+            object[] update = { "orderID", id, "customerID", 999999, "orderDate", "2024-03-01T10:30:00", "freight", "1", "shipName", "",
+                                "shipAddress", "", "shipCity", "", "shipRegion", "", "shipPostalCode", "", "shipCountry", "" };
+            Assert.Contains("The customerID is invalid.", Host.Fault("OrderService.asmx/UpdateOrder", update));
+            Assert.Equal(id, (int)Assert.Single(GetOrders(customer)).Element(Ns + "OrderID"));
+        }
+
+        [Fact]
+        public void DeleteCustomer_RemovesThatCustomersOrdersToo()
+        {
+            int customer = CreateCustomer("Buyer");
+            int other = CreateCustomer("Other");
+            CreateOrder(customer);
+            CreateOrder(other);
+
+            Assert.True((bool)Host.Call("CustomerService.asmx/DeleteCustomer", "customerID", customer));
+            Assert.Empty(GetOrders(customer));
+            Assert.Single(GetOrders(other));
+        }
+
+        [Theory]
+        [InlineData(null, "DaoFactory type configuration is missing from your web.config.")]
+        [InlineData("TorriRix.DaoTraining.DataAccessLayer.NoSuchDaoFactory", "DaoFactory type can not be found.")]
+        [InlineData("TorriRix.DaoTraining.TransferObjects.Customer", "DaoFactory type does not inherits from")]
+        public void GetDaoFactory_RefusesAMissingUnknownOrWrongSetting(string daoFactory, string message)
+        {
+            using (Host host = new Host(daoFactory, null))
+                Assert.Contains(message, host.Fault("CustomerService.asmx/GetCustomers"));
+        }
+    }
+}
