@@ -189,7 +189,7 @@ class Database:
 class Handler(socketserver.BaseRequestHandler):
     def receive(self):
         """One client message, put together from its packets; None once the client has gone."""
-        kind, data = None, bytearray()
+        data = bytearray()
         while True:
             header = self.read(8)
             if header is None:

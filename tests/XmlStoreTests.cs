@@ -1,4 +1,4 @@
-using System.IO;
+using System.Linq;
 using System.Xml.Linq;
 using Xunit;
 
@@ -25,8 +25,7 @@ namespace TorriRix.DaoTraining.Tests
             int id = CreateOrder(customer);
 
             Assert.Contains("The customerID is invalid.", Host.Fault("OrderService.asmx/CreateOrder", OrderForm(999999, "Port")));
-            object[] update = { "orderID", id, "customerID", 999999, "orderDate", "2024-03-01T10:30:00", "freight", "1", "shipName", "",
-                                "shipAddress", "", "shipCity", "", "shipRegion", "", "shipPostalCode", "", "shipCountry", "" };
+            object[] update = OrderForm(999999, "Port").Concat(new object[] { "orderID", id }).ToArray();
             Assert.Contains("The customerID is invalid.", Host.Fault("OrderService.asmx/UpdateOrder", update));
             Assert.Equal(id, (int)Assert.Single(GetOrders(customer)).Element(Ns + "OrderID"));
         }
