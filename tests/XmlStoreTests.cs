@@ -43,6 +43,17 @@ namespace TorriRix.DaoTraining.Tests
             Assert.Single(GetOrders(other));
         }
 
+        [Fact]
+        public void CreateOrder_AlongsideOtherRequests_KeepsEveryOrder()
+        {
+            int customer = CreateCustomer("Buyer");
+
+            int[] ids = Enumerable.Range(0, 24).AsParallel().WithDegreeOfParallelism(8).Select(i => { GetOrders(customer); return CreateOrder(customer); }).ToArray();
+
+            Assert.Equal(ids.Length, ids.Distinct().Count());
+            Assert.Equal(ids.OrderBy(i => i), GetOrders(customer).Select(o => (int)o.Element(Ns + "OrderID")).OrderBy(i => i));
+        }
+
         [Theory]
         [InlineData(null, "DaoFactory type configuration is missing from your web.config.")]
         [InlineData("TorriRix.DaoTraining.DataAccessLayer.NoSuchDaoFactory", "DaoFactory type can not be found.")]

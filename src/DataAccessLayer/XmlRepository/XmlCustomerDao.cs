@@ -8,12 +8,12 @@ namespace TorriRix.DaoTraining.DataAccessLayer.XmlRepository
 {
    /// <summary>
    /// Customers live in one XML file whose root carries a LastGeneratedId attribute. Each write
-   /// loads the whole file, changes it and saves it back while holding a lock that serialises only
-   /// calls made through this instance.
+   /// loads the whole file, changes it and saves it back while holding the lock that all XML DAOs
+   /// share; reads take it to load the file.
    /// </summary>
    public class XmlCustomerDao:CustomerDao
    {
-       private object thisLock = new object();
+       private object thisLock = XmlDaoFactory.FilesLock;
 
        #region Create
 
@@ -144,7 +144,8 @@ namespace TorriRix.DaoTraining.DataAccessLayer.XmlRepository
            public List<Customer> GetCustomers()
            {
                XmlDocument custXmlFile = new XmlDocument();
-               custXmlFile.Load(XmlDaoFactory.PathToCustomersFile);
+               lock (thisLock)
+                   custXmlFile.Load(XmlDaoFactory.PathToCustomersFile);
                // Only direct children of the root named Customer are read. An empty file root
                // gives an empty list.
                XmlNodeList customers = custXmlFile.DocumentElement.SelectNodes("Customer");

@@ -4,6 +4,12 @@ namespace TorriRix.DaoTraining.DataAccessLayer.XmlRepository
 {
     public class XmlDaoFactory: DaoFactory
     {
+        /// <summary>
+        /// Taken by every XML DAO while it loads or saves the files: each request gets DAOs of its
+        /// own, so a lock per instance would let two requests use the same file at once.
+        /// </summary>
+        internal static readonly object FilesLock = new object();
+
         public static string PathToCustomersFile
         {
             get

@@ -9,11 +9,11 @@ namespace TorriRix.DaoTraining.DataAccessLayer.XmlRepository
 {
    /// <summary>
    /// Orders live in one XML file with a LastGeneratedId root attribute. Writes reload and save the
-   /// whole file under a lock held per instance.
+   /// whole file, and reads load it, under the lock that all XML DAOs share.
    /// </summary>
    public class XmlOrderDao:OrderDao
     {
-       private object thisLock = new object();
+       private object thisLock = XmlDaoFactory.FilesLock;
 
        #region Some Helper Functions
 
@@ -135,7 +135,8 @@ namespace TorriRix.DaoTraining.DataAccessLayer.XmlRepository
            public List<Order> GetOrders(int customerID)
            {
                XmlDocument ordXmlFile = new XmlDocument();
-               ordXmlFile.Load(XmlDaoFactory.PathToOrdersFile);
+               lock (thisLock)
+                   ordXmlFile.Load(XmlDaoFactory.PathToOrdersFile);
                // An unknown customer ID gives an empty list.
                XmlNodeList orders = ordXmlFile.DocumentElement.SelectNodes("Order[CustomerID=" + customerID + "]");
                List<Order> ordCollection = new List<Order>();
