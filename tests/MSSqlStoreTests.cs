@@ -1,5 +1,7 @@
+using System.Data.SqlClient;
 using System.Diagnostics;
 using System.Net.Sockets;
+using System.Xml.Linq;
 using Xunit;
 
 namespace TorriRix.DaoTraining.Tests
@@ -8,15 +10,33 @@ namespace TorriRix.DaoTraining.Tests
     public class MSSqlHost : Host
     {
         readonly Process server;
+        readonly string connectionString;
 
         public MSSqlHost() : this(FreePort())
         {
         }
 
-        MSSqlHost(int port) : base(MSSqlDaoFactory, "Data Source=127.0.0.1," + port + ";Initial Catalog=DaoTraining;User ID=backend;Password=backend;Encrypt=false")
+        MSSqlHost(int port) : this(port, "Data Source=127.0.0.1," + port + ";Initial Catalog=DaoTraining;User ID=backend;Password=backend;Encrypt=false")
         {
+        }
+
+        MSSqlHost(int port, string connectionString) : base(MSSqlDaoFactory, connectionString)
+        {
+            this.connectionString = connectionString;
             server = Start("python3", "stubs/tds_server.py " + port);
             WaitUntil(() => { try { new TcpClient("127.0.0.1", port).Close(); return true; } catch (SocketException) { return false; } });
+        }
+
+        /// <summary>Runs SQL on the database itself, beside the back end, with @CustomerID bound.</summary>
+        public void Execute(string sql, int customerID)
+        {
+            using (SqlConnection cn = new SqlConnection(connectionString))
+            {
+                cn.Open();
+                SqlCommand cmd = new SqlCommand(sql, cn);
+                cmd.Parameters.AddWithValue("@CustomerID", customerID);
+                cmd.ExecuteNonQuery();
+            }
         }
 
         public override void Dispose()
@@ -41,6 +61,22 @@ namespace TorriRix.DaoTraining.Tests
 
             Assert.True((bool)Host.Call("CustomerService.asmx/DeleteCustomer", "customerID", customer));
             Assert.Equal(order, (int)Assert.Single(GetOrders(customer)).Element(Ns + "OrderID"));
+        }
+
+        [Fact]
+        public void GetCustomersAndGetOrders_ListRowsWithNullColumns()
+        {
+            int customer = CreateCustomer("Buyer");
+            CreateOrder(customer);
+            ((MSSqlHost)Host).Execute("update Customers set Region = NULL, Fax = NULL where CustomerID = @CustomerID; " +
+                                      "update Orders set ShipRegion = NULL, ShipPostalCode = NULL where CustomerID = @CustomerID", customer);
+
+            XElement found = GetCustomer(customer);
+            Assert.Null(found.Element(Ns + "Region"));
+            Assert.Equal("Land", (string)found.Element(Ns + "Country"));
+            XElement order = Assert.Single(GetOrders(customer));
+            Assert.Null(order.Element(Ns + "ShipPostalCode"));
+            Assert.Equal("Land", (string)order.Element(Ns + "ShipCountry"));
         }
 
         [Fact]

@@ -103,12 +103,11 @@ namespace TorriRix.DaoTraining.DataAccessLayer.MSSql
                             Customer cus = null;
                             {
 
-                                // Every column is cast directly, so a NULL in any of them, Region
-                                // or Fax included, makes its cast throw.
-                                cus = new Customer((int)dr["CustomerID"], (string)dr["CompanyName"], (string)dr["ContactName"],
-                                                   (string)dr["ContactTitle"], (string)dr["Address"], (string)dr["City"],
-                                                   (string)dr["Region"], (string)dr["PostalCode"], (string)dr["Country"],
-                                                   (string)dr["Phone"], (string)dr["Fax"]);
+                                // A NULL text column, such as Region or Fax, reads as null.
+                                cus = new Customer((int)dr["CustomerID"], dr["CompanyName"] as string, dr["ContactName"] as string,
+                                                   dr["ContactTitle"] as string, dr["Address"] as string, dr["City"] as string,
+                                                   dr["Region"] as string, dr["PostalCode"] as string, dr["Country"] as string,
+                                                   dr["Phone"] as string, dr["Fax"] as string);
                                 customers.Add(cus);
                             }
                         }

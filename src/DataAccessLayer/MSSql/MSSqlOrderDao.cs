@@ -89,13 +89,13 @@ namespace TorriRix.DaoTraining.DataAccessLayer.MSSql
                     {
                         while (dr.Read())
                         {
-                              // Columns are cast directly, so a NULL in any of them makes its cast
-                              // throw; every listed column must hold a value. Freight comes back
-                              // as decimal because it is bound as Money.
+                              // A NULL text column, such as ShipRegion, reads as null; the others
+                              // are cast directly and must hold a value. Freight comes back as
+                              // decimal because it is bound as Money.
                               Order ord = new Order((int)dr["OrderID"],(int)dr["CustomerID"],(DateTime)dr["OrderDate"],
-                                                     (decimal)dr["Freight"], (string)dr["ShipName"],(string)dr["ShipAddress"],
-                                                     (string)dr["ShipCity"], (string)dr["ShipRegion"], (string)dr["ShipPostalCode"],
-                                                     (string)dr["ShipCountry"]);
+                                                     (decimal)dr["Freight"], dr["ShipName"] as string,dr["ShipAddress"] as string,
+                                                     dr["ShipCity"] as string, dr["ShipRegion"] as string, dr["ShipPostalCode"] as string,
+                                                     dr["ShipCountry"] as string);
                                orders.Add(ord);
                         }
                     }
