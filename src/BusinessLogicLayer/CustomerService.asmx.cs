@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using System.ComponentModel.Design;
 using System.Web;
 using System.Web.Services;
-using System.Data.SqlClient;
 using TorriRix.DaoTraining.TransferObjects;
 using TorriRix.DaoTraining.DataAccessLayer;
 
