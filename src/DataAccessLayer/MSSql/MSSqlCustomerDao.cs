@@ -100,16 +100,12 @@ namespace TorriRix.DaoTraining.DataAccessLayer.MSSql
                     {
                         while (dr.Read())
                         {
-                            Customer cus = null;
-                            {
-
-                                // A NULL text column, such as Region or Fax, reads as null.
-                                cus = new Customer((int)dr["CustomerID"], dr["CompanyName"] as string, dr["ContactName"] as string,
-                                                   dr["ContactTitle"] as string, dr["Address"] as string, dr["City"] as string,
-                                                   dr["Region"] as string, dr["PostalCode"] as string, dr["Country"] as string,
-                                                   dr["Phone"] as string, dr["Fax"] as string);
-                                customers.Add(cus);
-                            }
+                            // A NULL text column, such as Region or Fax, reads as null.
+                            Customer cus = new Customer((int)dr["CustomerID"], dr["CompanyName"] as string, dr["ContactName"] as string,
+                                                        dr["ContactTitle"] as string, dr["Address"] as string, dr["City"] as string,
+                                                        dr["Region"] as string, dr["PostalCode"] as string, dr["Country"] as string,
+                                                        dr["Phone"] as string, dr["Fax"] as string);
+                            customers.Add(cus);
                         }
                     }
                     return customers;
