@@ -149,7 +149,7 @@ namespace TorriRix.DaoTraining.DataAccessLayer.XmlRepository
                // Only direct children of the root named Customer are read. An empty file root
                // gives an empty list.
                XmlNodeList customers = custXmlFile.DocumentElement.SelectNodes("Customer");
-               List<Customer> expCollection = new List<Customer>();
+               List<Customer> custCollection = new List<Customer>();
 
                for (int i = 0; i < customers.Count; i++)
                {
@@ -158,9 +158,9 @@ namespace TorriRix.DaoTraining.DataAccessLayer.XmlRepository
                    // whole document rooted at Customer.
                    cst.LoadXml(customers[i].OuterXml);
                    Customer cus = Serialization.FillObjectFromXMLDoc<Customer>(cst);
-                   expCollection.Add(cus);
+                   custCollection.Add(cus);
                }
-               return expCollection;
+               return custCollection;
                
            }
 

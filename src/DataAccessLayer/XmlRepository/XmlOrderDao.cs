@@ -145,8 +145,8 @@ namespace TorriRix.DaoTraining.DataAccessLayer.XmlRepository
                {
                    XmlDocument ord = new XmlDocument();
                    ord.LoadXml(orders[i].OuterXml);
-                   Order cus = Serialization.FillObjectFromXMLDoc<Order>(ord);
-                   ordCollection.Add(cus);
+                   Order order = Serialization.FillObjectFromXMLDoc<Order>(ord);
+                   ordCollection.Add(order);
                }
                return ordCollection;
            }
