@@ -13,16 +13,14 @@ namespace TorriRix.DaoTraining.Common.Utilities
             {
                 // The writer is left undisposed because disposing it would also close the
                 // MemoryStream. Flush pushes the text into the stream before it is rewound.
-                StreamWriter sr = new StreamWriter(stream);
-                sr.Write(xmlDoc.OuterXml);
-                sr.Flush();
+                StreamWriter sw = new StreamWriter(stream);
+                sw.Write(xmlDoc.OuterXml);
+                sw.Flush();
 
                 XmlSerializer xs = new XmlSerializer(typeof(T));
                 // Rewound so the deserializer reads from the first byte.
                 stream.Position = 0;
-                T cus = (T) xs.Deserialize(stream);
-
-                return cus;
+                return (T) xs.Deserialize(stream);
             }
         }
 
