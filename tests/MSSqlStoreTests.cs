@@ -46,8 +46,8 @@ namespace TorriRix.DaoTraining.Tests
         }
     }
 
-    /// <summary>The nine jobs and where SQL Server's rules differ from the XML store's.</summary>
-    public class MSSqlStoreTests : JobTests, IClassFixture<MSSqlHost>
+    /// <summary>The nine web methods and where SQL Server's rules differ from the XML store's.</summary>
+    public class MSSqlStoreTests : WebMethodTests, IClassFixture<MSSqlHost>
     {
         public MSSqlStoreTests(MSSqlHost host) : base(host)
         {

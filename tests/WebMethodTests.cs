@@ -9,12 +9,12 @@ namespace TorriRix.DaoTraining.Tests
     /// The nine web methods, called over HTTP on a running back end; each store's class runs them on
     /// its own host.
     /// </summary>
-    public abstract class JobTests
+    public abstract class WebMethodTests
     {
         protected static readonly XNamespace Ns = "http://tempuri.org/";
         protected readonly Host Host;
 
-        protected JobTests(Host host)
+        protected WebMethodTests(Host host)
         {
             Host = host;
         }

@@ -11,8 +11,8 @@ namespace TorriRix.DaoTraining.Tests
         }
     }
 
-    /// <summary>The nine jobs and the XML store's own rules, with XmlDaoFactory.</summary>
-    public class XmlStoreTests : JobTests, IClassFixture<XmlHost>
+    /// <summary>The nine web methods and the XML store's own rules, with XmlDaoFactory.</summary>
+    public class XmlStoreTests : WebMethodTests, IClassFixture<XmlHost>
     {
         public XmlStoreTests(XmlHost host) : base(host)
         {
